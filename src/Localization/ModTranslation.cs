@@ -80,7 +80,7 @@ namespace QuavaVik.Localization {
     /// <summary>
     /// Translate and return as LocStrFormatted for UI
     /// </summary>
-    public static LocStrFormatted Loc(string text) {
+    public static LocStrFormatted Loc(this string text) {
       string translated = Get(text);
       return new LocStrFormatted(translated);
     }

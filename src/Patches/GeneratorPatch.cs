@@ -6,7 +6,6 @@ using Mafi.Core.Products;
 using Mafi.Base.Prototypes.Machines.PowerGenerators;
 using Mafi.Core.Entities.Static;
 using QuavaVik.Entities;
-using QuavaVik.Components;
 
 namespace QuavaVik.Patches {
   /// <summary>
