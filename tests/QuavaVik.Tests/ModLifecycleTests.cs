@@ -1,4 +1,3 @@
-using System.Linq;
 using HarmonyLib;
 using Mafi;
 using Mafi.Base;
@@ -37,7 +36,7 @@ namespace QuavaVik.Tests {
       var left = Harmony.GetPatchInfo(s_isUnique).Prefixes;
       other.UnpatchAll(other.Id);
       Assert.Equal("tests.other", Assert.Single(left).owner);
-      Assert.Empty(Harmony.GetAllPatchedMethods().Where(m => Harmony.GetPatchInfo(m).Owners.Contains("com.evvanor.seawaterpower")));
+      Assert.DoesNotContain(Harmony.GetAllPatchedMethods(), m => Harmony.GetPatchInfo(m).Owners.Contains("com.evvanor.seawaterpower"));
     }
 
     private static void OtherPrefix() { }
