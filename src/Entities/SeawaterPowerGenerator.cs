@@ -102,9 +102,8 @@ namespace QuavaVik.Entities
             // The name string has to match the field name exactly, or the manager is never
             // injected and SetTransform would fail when it uses it.
             reader.RegisterResolvedMember<SeawaterPowerGenerator>(this, "m_reservationManager", typeof(StaticEntityOceanReservationManagerV2), true);
-            // The registered name is "initSelf" while the method is InitSelf; the loader looks
-            // members up by this string.
-            reader.RegisterInitAfterLoad<SeawaterPowerGenerator>(this, "initSelf", InitPriority.High);
+            // The loader looks members up by this string, so it must be the method's exact name.
+            reader.RegisterInitAfterLoad<SeawaterPowerGenerator>(this, "InitSelf", InitPriority.High);
         }
 
         /// <summary>
@@ -178,18 +177,15 @@ namespace QuavaVik.Entities
         }
 
         /// <summary>
-        /// Runs after every load at high priority. Saves before 263 may not have set the typed
-        /// prototype, so it is taken from the base copy when the type matches.
+        /// Runs after every load at high priority. The typed prototype is not saved, so it is
+        /// taken from the base copy when the type matches.
         /// </summary>
         [InitAfterLoad(InitPriority.High)]
         private void InitSelf(int saveVersion)
         {
-            if (saveVersion < 263)
+            if (base.Prototype is SeawaterPowerGeneratorProto specificProto)
             {
-                if (base.Prototype is SeawaterPowerGeneratorProto specificProto)
-                {
-                    Prototype = specificProto;
-                }
+                Prototype = specificProto;
             }
             // InitializeOceanAreaData already calls Reinitialize when the state exists, so an
             // existing state is reinitialized twice here.
