@@ -58,6 +58,7 @@ namespace QuavaVik.UI
         public ButtonIconText addFirstRecipeBtn;
         public IVirtualResourceMiningEntity lastSeenVirtualMiningEntity;
         public PanelWithHeader reservePanel;
+        public PanelWithHeader seawaterPanel;
         public ProductBufferUi bufferUi;
         public PanelWithHeader maintenancePanel;
         public IMaintenanceBufferReadonly buffer;
@@ -217,17 +218,9 @@ namespace QuavaVik.UI
                 (UiComponent) recipes,
                 (UiComponent) panelFooterRow
             }).Title((LocStrFormatted)Tr.Recipes).TitleTooltip((LocStrFormatted)Tr.Recipes__Tooltip);
-            // This sync observer runs whenever the inspected machine changes, not only once. It
-            // calls AddPanelWithHeader each time a seawater generator is shown, so opening such
-            // machines repeatedly adds another panel and another pair of observers every time.
-            this.Observe<Machine>((Func<Machine>)(() => this.Entity)).DoOnSync((Action<Machine>)(machine =>
+            // The seawater power panel and its pair of observers are built once, here; the sync
+            // observer after this block only shows or hides the panel.
             {
-                // The check is a substring match on the prototype id. Any machine whose id
-                // contains this text gets the extra panel, and every other machine returns early
-                // without adding anything.
-                if (machine == null || !machine.Prototype.Id.Value.Contains("EVVANOR_SeawaterPowerGenerator"))
-                    return;
-
                 // The body padding is uneven, 4 on top and 14 at the bottom, and the background
                 // child is positioned absolutely with a 6 px inset. Together they give the nested
                 // panel its own framed look inside the outer header panel.
@@ -275,7 +268,7 @@ namespace QuavaVik.UI
 
                 seawaterPowerPanel.Body.Add(outputRow);
 
-                this.AddPanelWithHeader(seawaterPowerPanel)
+                this.seawaterPanel = this.AddPanelWithHeader(seawaterPowerPanel)
                     .Title("Seawater Power System".Loc());
 
                 // Only the first output buffer is shown, and the loop breaks after it. If the
@@ -307,7 +300,12 @@ namespace QuavaVik.UI
                         float powerGeneration = 500.0f * speedFactor.ToFloat();
                         outputValue.Value(powerGeneration.Percent());
                     });
-            }));
+            }
+            // This sync observer runs whenever the inspected machine changes. The check is a
+            // substring match on the prototype id: any machine whose id contains this text shows
+            // the panel, and every other machine hides it.
+            this.Observe<Machine>((Func<Machine>)(() => this.Entity)).DoOnSync((Action<Machine>)(machine =>
+                this.seawaterPanel.Visible<PanelWithHeader>(machine != null && machine.Prototype.Id.Value.Contains("EVVANOR_SeawaterPowerGenerator"))));
             this.onReorder = (Action<int, int>)((oldIdx, newIdx) => this.ScheduleCommand<ReorderRecipeCmd>(new ReorderRecipeCmd(this.Entity.Id, oldIdx, newIdx)));
             this.recipesCache = new Dict<RecipeProto, MachineRecipeUi>();
             // Recipe widgets are cached per prototype, so reordering or re-adding a recipe reuses
