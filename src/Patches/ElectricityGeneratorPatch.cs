@@ -34,21 +34,21 @@ namespace QuavaVik.Patches {
       if (__instance.Prototype.Id.Value.Contains("EVVANOR_EnhancedOceanPump")) {
         // Create SeawaterPowerGenerator for the pump
         ProductProto seawaterProto = null;
-        // Exact id lookup first; on any exception fall back to a case-insensitive scan, so
-        // "seawater" or "SEAWATER" also match. If neither finds it, no generator is created.
+        // Exact lookup by the game's seawater id, "Product_Seawater", first; on any exception fall
+        // back to a case-insensitive scan for that id. If neither finds it, no generator is created.
         try {
-          seawaterProto = s_protosDb.GetOrThrow<ProductProto>(new ProductProto.ID("Seawater"));
+          seawaterProto = s_protosDb.GetOrThrow<ProductProto>(Mafi.Base.Ids.Products.Seawater);
         } catch {
           foreach (var product in s_protosDb.All<ProductProto>()) {
-            if (product.Id.Value.Equals("Seawater", StringComparison.OrdinalIgnoreCase)) {
+            if (product.Id.Value.Equals(Mafi.Base.Ids.Products.Seawater.Value, StringComparison.OrdinalIgnoreCase)) {
               seawaterProto = product;
               break;
             }
           }
         }
 
-        // The returned registrator is not stored on the wrapper; its ElectricityGenerator property
-        // stays null unless something assigns it.
+        // The returned registrator is handed to the wrapper through its ElectricityGenerator
+        // setter.
         if (seawaterProto != null) {
           var generator = new SeawaterPowerGenerator(__instance, seawaterProto);
 
@@ -56,7 +56,7 @@ namespace QuavaVik.Patches {
           var wrapper = new SeawaterGeneratorEntity(__instance, generator);
 
           // Register wrapper entity instead of the pump itself
-          var registrator = s_registratorFactory.CreateAndRegisterFor(wrapper, 5);
+          wrapper.ElectricityGenerator = s_registratorFactory.CreateAndRegisterFor(wrapper, 5);
         }
       }
     }

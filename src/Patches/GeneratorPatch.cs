@@ -64,8 +64,8 @@ namespace QuavaVik.Patches {
   [HarmonyPatch(typeof(Mafi.Core.Stats.FuelStatsCollector), "ReportFuelUseAndDestroy")]
   public static class FuelStatsCollector_ReportFuelUseAndDestroy_Patch {
     /// <summary>
-    /// Note the id compared here is "Product_Seawater", not the "Seawater" used in
-    /// ElectricityGeneratorPatch; only the exact string is matched.
+    /// The id compared here is the game's seawater id, "Product_Seawater", the one that
+    /// ElectricityGeneratorPatch looks up; only the exact string is matched.
     /// </summary>
     public static bool Prefix(Mafi.Core.Stats.FuelStatsCollector __instance, Mafi.Core.Products.ProductProto product, Mafi.Quantity quantity, Mafi.Core.Stats.FuelUsedBy reason) {
       // If this is Seawater, skip calling the original method
