@@ -58,12 +58,8 @@ namespace Mafi.Base.Prototypes.Machines.PowerGenerators {
     public Electricity OutputElectricity { get; }
     public int GenerationPriority { get; }
     public ProductQuantity InputProduct { get; }
-    public ProductQuantity? OutputProduct { get; }
-    public ProductProto ElectricityProto { get; }
     public int BufferCapacityMultiplier { get; }
     public Duration Duration { get; }
-    public DestroyReason ProductDestroyReason { get; }
-    public ImmutableArray<AnimationParams> AnimationParams { get; }
     public Gfx Graphics { get; }
 
     public ElectricityGeneratorFromProductProto(StaticEntityProto.ID id, Str strings, EntityLayout layout, EntityCosts costs,
@@ -74,12 +70,8 @@ namespace Mafi.Base.Prototypes.Machines.PowerGenerators {
       OutputElectricity = outputElectricity;
       GenerationPriority = generationPriority;
       InputProduct = inputProduct;
-      OutputProduct = outputProduct;
-      ElectricityProto = electricityProto;
       BufferCapacityMultiplier = bufferCapacityMultiplier;
       Duration = duration;
-      ProductDestroyReason = productDestroyReason;
-      AnimationParams = animationParams;
       Graphics = graphics;
     }
 

@@ -204,7 +204,7 @@ namespace Mafi.Core.Entities.Static {
 
 namespace Mafi.Core.Entities.Static.Layout {
   [Flags]
-  public enum LayoutTileConstraint { None = 0, Ocean = 1, Ground = 2 }
+  public enum LayoutTileConstraint { None = 0, Ocean = 1 }
   public static class LayoutTileConstraintExtensions {
     public static bool HasAnyConstraints(this LayoutTileConstraint constraint, LayoutTileConstraint other) => (constraint & other) != 0;
   }

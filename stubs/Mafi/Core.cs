@@ -56,7 +56,6 @@ namespace Mafi.Core.Prototypes {
     public Str Strings { get; }
     protected Proto(ID id, Str strings) { Id = id; Strings = strings; }
     public static Str CreateStr(ID id, string name, string desc, string translationComment) => new Str(new LocStr(name), new LocStr(desc));
-    public override string ToString() => Id.Value;
   }
 
   public sealed class ToolbarCategoryProto : Proto {
@@ -93,8 +92,7 @@ namespace Mafi.Core.Mods {
   }
   public sealed record ModManifest(string RootDirectoryPath);
   public sealed class ModJsonConfig {
-    public IMod Mod { get; }
-    public ModJsonConfig(IMod mod) { Mod = mod; }
+    public ModJsonConfig(IMod mod) { }
   }
 
   /// <summary>Hands the mods the prototypes database, which starts with the base game's protos they look up.</summary>
@@ -142,7 +140,7 @@ namespace Mafi.Core.Game {
 
 namespace Mafi.Core.Products {
   public enum DestroyReason { Crafted, DestroyedByMachine, Cleared }
-  public enum CreateReason { MachineOutput, Other }
+  public enum CreateReason { MachineOutput }
 
   public sealed class ProductProto : Proto, IProtoWithIcon {
     public new readonly record struct ID(string Value) {
@@ -199,7 +197,7 @@ namespace Mafi.Core.Products {
 }
 
 namespace Mafi.Core.Stats {
-  public enum FuelUsedBy { PowerGenerator, Vehicle }
+  public enum FuelUsedBy { PowerGenerator }
   public interface IFuelStatsCollector {
     void ReportFuelUseAndDestroy(ProductProto product, Quantity quantity, FuelUsedBy reason);
   }
@@ -229,7 +227,7 @@ namespace Mafi.Core.Terrain {
 }
 
 namespace Mafi.Core.PathFinding {
-  public enum ShipHeightClass { Low, High }
+  public enum ShipHeightClass { }
 }
 
 namespace Mafi.Core.Vehicles {

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Mafi.Collections;
-using Mafi.Core.Game;
 using Mafi.Localization;
 using Mafi.Numerics;
 using Mafi.Serialization;
@@ -49,7 +48,6 @@ namespace Mafi {
     public static Electricity Zero => default;
     public static Electricity FromKw(int kw) => new Electricity(kw * 1000L);
     public bool IsZero => Watts == 0;
-    public bool IsPositive => Watts > 0;
     public bool IsNotPositive => Watts <= 0;
     public Electricity Min(Electricity other) => Watts <= other.Watts ? this : other;
     public static Electricity operator +(Electricity a, Electricity b) => new Electricity(a.Watts + b.Watts);
@@ -75,7 +73,6 @@ namespace Mafi {
 
   /// <summary>A fraction where 1 is 100%.</summary>
   public readonly record struct Percent(double Fraction) {
-    public static Percent Zero => default;
     public static Percent Hundred => new Percent(1);
     public bool IsNearHundred => Math.Abs(Fraction - 1) < 0.005;
     public float ToFloat() => (float)Fraction;
@@ -123,7 +120,7 @@ namespace Mafi {
     public static Duration Seconds(this int value) => new Duration(value * 10);
   }
 
-  public enum RegistrationMode { AsEverything, AsSelf }
+  public enum RegistrationMode { AsEverything }
 
   /// <summary>The game builds a class so marked, with its UI, for every loaded mod.</summary>
   [AttributeUsage(AttributeTargets.Class)]
@@ -162,9 +159,6 @@ namespace Mafi {
       instance = ctor.Invoke(ctor.GetParameters().Select(p => Resolve(p.ParameterType)).ToArray());
       return m_instances[type] = instance;
     }
-
-    /// <summary>Registers a class so that it serves every interface it implements.</summary>
-    public void RegisterClass(Type type) => m_classes.Add(type);
   }
 }
 
@@ -207,8 +201,6 @@ namespace Mafi.Collections.ImmutableCollections {
     private readonly T[] m_items;
     public ImmutableArray(IEnumerable<T> items) { m_items = items.ToArray(); }
     public static ImmutableArray<T> Empty => new ImmutableArray<T>(Array.Empty<T>());
-    public int Length => m_items?.Length ?? 0;
-    public T this[int index] => m_items[index];
     public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)(m_items ?? Array.Empty<T>())).GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
   }
@@ -245,7 +237,7 @@ namespace Mafi.Localization {
     public static readonly LocStr EntityStatus__WaitingForProductsTooltip = new LocStr("Waiting for");
     public static readonly LocStr BoostMachine__Enable = new LocStr("Boost");
     public static readonly LocStr BoostMachine__Disable = new LocStr("Stop boost");
-    public static readonly LocStr BoostMachine__Tooltip = new LocStr("Speeds the machine up for Unity");
+    public static readonly LocStr BoostMachine__Tooltip = new LocStr("Speeds the machine up");
     public static readonly LocStr RemoveProductsInBuffers__Title = new LocStr("Discard products");
     public static readonly LocStr RemoveProductsInBuffers__Tooltip = new LocStr("Discards products that no recipe uses");
     public static readonly LocStr Recipes = new LocStr("Recipes");
@@ -281,7 +273,7 @@ namespace Mafi.Serialization {
   public sealed class InitAfterLoadAttribute : Attribute {
     public InitAfterLoadAttribute(InitPriority priority) { }
   }
-  public enum InitPriority { High, Normal, Low }
+  public enum InitPriority { High }
 
   /// <summary>Keeps the written values in memory, in order. Objects are written once, then by reference.</summary>
   public sealed class BlobWriter {

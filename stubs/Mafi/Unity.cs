@@ -109,7 +109,6 @@ namespace Mafi.Unity.UiToolkit.Component {
     public bool IsVisible { get; internal set; } = true;
     public bool IsEmpty => m_children.Count == 0;
     public bool IsNotEmpty => m_children.Count > 0;
-    public int ObserverCount => m_syncers.Count;
     internal Func<Option<UiComponent>> Floater { get; set; }
 
     public void Add(UiComponent child) => m_children.Add(child);
@@ -251,10 +250,9 @@ namespace Mafi.Unity.UiToolkit.Library {
     public static readonly ButtonStyle Primary = new ButtonStyle("Primary");
     internal Action OnClickAction;
     internal UpointsButtonFloater AttachedFloater;
-    public bool IsSelected { get; private set; }
     protected virtual string Caption => "";
     public void Click() => OnClickAction?.Invoke();
-    public void Selected(bool selected) => IsSelected = selected;
+    public void Selected(bool selected) { }
     public UpointsButtonFloater AttachUpointsFloater() => AttachedFloater = new UpointsButtonFloater();
     protected override string Text => $"[{Caption}]" + (AttachedFloater == null ? "" : " " + AttachedFloater.RenderInline());
   }
@@ -315,9 +313,8 @@ namespace Mafi.Unity.UiToolkit.Library {
   /// <summary>A window; its sync and render passes run the observers of its whole tree.</summary>
   public class Window : UiComponent, IWindowHost {
     public static readonly Px WINDOW_WIDTH_OVERHEAD = new Px(40);
-    public Px Width { get; private set; }
     public Window ChildWindow { get; set; }
-    public void WindowSize(Px width, Px height) => Width = width;
+    public void WindowSize(Px width, Px height) { }
     public void SyncUpdate() => RunObservers(true);
     public void RenderUpdate() => RunObservers(false);
   }
@@ -443,8 +440,7 @@ namespace Mafi.Unity.Ui.Library.Inspectors {
   }
 
   public class InspectorStatusDisplay : Label {
-    public DisplayState State { get; private set; }
-    public void As(LocStrFormatted text, DisplayState state) { Content = text; State = state; }
+    public void As(LocStrFormatted text, DisplayState state) => Content = text;
     public void AsIdle() => As(new LocStrFormatted("Idle"), DisplayState.Neutral);
     public void AsBroken() => As(new LocStrFormatted("Broken"), DisplayState.Bad);
     public void AsPaused() => As(new LocStrFormatted("Paused"), DisplayState.Neutral);
