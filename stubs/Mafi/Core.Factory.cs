@@ -64,7 +64,6 @@ namespace Mafi.Core.Factory.Machines {
 
     private EntityContext m_context;
     private State m_state;
-    private List<IEntityObserver> m_observers = new List<IEntityObserver>();
 
     public EntityId Id { get; private set; }
     public MachineProto Prototype { get; protected set; }
@@ -95,8 +94,8 @@ namespace Mafi.Core.Factory.Machines {
     public void UpdateIsBroken() { }
     public void UpdateProperties() { }
     public void SetPaused(bool paused) => IsPaused = paused;
-    public void AddObserver(IEntityObserver observer) => m_observers.Add(observer);
-    public void RemoveObserver(IEntityObserver observer) => m_observers.Remove(observer);
+    public void AddObserver(IEntityObserver observer) { }
+    public void RemoveObserver(IEntityObserver observer) { }
 
     /// <summary>Adds to the set each input of an assigned recipe that no buffer holds enough of.</summary>
     public void GetAllMissingInputs(Set<ProductProto> missing) {
@@ -133,7 +132,6 @@ namespace Mafi.Core.Factory.Machines {
       Prototype = reader.Read<MachineProto>();
       Transform = reader.Read<TileTransform>();
       IsPaused = reader.Read<bool>();
-      m_observers = new List<IEntityObserver>();
       RecipesAssigned = new Lyst<RecipeProto>();
       Buffers = new Lyst<ProductBuffer>();
       Utilization = SpeedFactor = Percent.Hundred;

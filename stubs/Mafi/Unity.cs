@@ -380,8 +380,7 @@ namespace Mafi.Unity.Ui {
 namespace Mafi.Unity.Ui.Statistics {
   public sealed class StatisticsWindow {
     public sealed class Controller {
-      public bool IsMaintenanceShown { get; private set; }
-      public void OpenAndShowMaintenanceStats(Option<ProductProto> product) => IsMaintenanceShown = true;
+      public void OpenAndShowMaintenanceStats(Option<ProductProto> product) { }
     }
   }
 }
@@ -486,7 +485,6 @@ namespace Mafi.Unity.Ui.Library.Inspectors {
     private readonly Action<IRecipeForUi> m_onAdd;
     private readonly Action<IRecipeForUi> m_onRemove;
     public bool IsOpen { get; private set; }
-    public bool IsSearchFocused { get; private set; }
     public RecipePicker(UiContext context, Func<IEnumerable<IRecipeForUi>> assigned, Func<IEnumerable<IRecipeForUi>> all, Action<IRecipeForUi> onAdd, Action<IRecipeForUi> onRemove) {
       m_assigned = assigned;
       m_all = all;
@@ -495,7 +493,7 @@ namespace Mafi.Unity.Ui.Library.Inspectors {
     }
     public void OpenIn(IWindowHost host) { host.ChildWindow = this; IsOpen = true; }
     public void Close() => IsOpen = false;
-    public void FocusSearch() => IsSearchFocused = true;
+    public void FocusSearch() { }
     public void Choose(IRecipeForUi recipe) {
       if (m_assigned().Contains(recipe)) m_onRemove(recipe);
       else m_onAdd(recipe);
