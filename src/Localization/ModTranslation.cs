@@ -121,15 +121,17 @@ namespace QuavaVik.Localization {
     }
 
     /// <summary>
-    /// Only \", \\, \n and \t are decoded; order matters, e.g. \\n becomes \n rather than a newline
-    /// only because quotes and backslashes are handled first.
+    /// Only \", \\, \n and \t are decoded, each escape once from left to right, so \\n becomes \n
+    /// rather than a newline; any other escape stays as written.
     /// </summary>
     private static string Unescape(string s) {
-      return s
-        .Replace("\\\"", "\"")
-        .Replace("\\\\", "\\")
-        .Replace("\\n", "\n")
-        .Replace("\\t", "\t");
+      return Regex.Replace(s, @"\\.", m => m.Value switch {
+        "\\\"" => "\"",
+        "\\\\" => "\\",
+        "\\n" => "\n",
+        "\\t" => "\t",
+        _ => m.Value
+      });
     }
 
     private static void AddRange(this Dictionary<string, string> dict, Dictionary<string, string> other) {

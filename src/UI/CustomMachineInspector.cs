@@ -247,13 +247,15 @@ namespace QuavaVik.UI
 
                 var runningStatus = new Row(5.pt())
                     .Fill();
-                // The "Running" label is fixed text in solid green. It is not bound to the machine
-                // state, so it shows the same thing even when the machine is paused or broken.
+                // The "Running" label is fixed text in solid green, shown only while the machine
+                // is working; a paused, broken or unpowered machine hides it.
                 runningStatus.Add(new Label("Running Status".Loc()));
-                runningStatus.Add(
-                    new Label("Running".Loc())
+                var runningLabel = new Label("Running".Loc())
                         .FontBold()
-                        .Color(new ColorRgba(0x00FF00, 255)));
+                        .Color(new ColorRgba(0x00FF00, 255));
+                runningStatus.Add(runningLabel);
+                this.Observe(() => this.Entity.CurrentState)
+                    .Do(state => runningLabel.Visible(state == Mafi.Core.Factory.Machines.Machine.State.Working));
 
                 seawaterPowerPanel.Body.Add(runningStatus);
 
