@@ -91,6 +91,10 @@ namespace Mafi.Base.Prototypes.Machines.PowerGenerators {
     public IElectricityGeneratorRegistrator ElectricityGenerator { get; }
     public IProductBufferReadOnly InputBuffer => m_inputBuffer;
     public Electricity MaxGenerationCapacity => m_proto.OutputElectricity;
+    private bool HasInput => m_inputBuffer.Quantity >= m_proto.InputProduct.Quantity;
+
+    private static ProductBuffer NewInputBuffer(ElectricityGeneratorFromProductProto proto) =>
+      new ProductBuffer(proto.InputProduct.Quantity * proto.BufferCapacityMultiplier, proto.InputProduct.Product);
 
     public ElectricityGeneratorFromProduct(EntityId id, ElectricityGeneratorFromProductProto proto, TileTransform transform,
       EntityContext context, IElectricityGeneratorRegistratorFactory generatorRegistratorFactory, IVirtualBuffersMap virtualBuffersMap,
@@ -100,7 +104,7 @@ namespace Mafi.Base.Prototypes.Machines.PowerGenerators {
       m_proto = proto;
       m_productsManager = productsManager;
       m_fuelStatsCollector = fuelStatsCollector;
-      m_inputBuffer = new ProductBuffer(proto.InputProduct.Quantity * proto.BufferCapacityMultiplier, proto.InputProduct.Product);
+      m_inputBuffer = NewInputBuffer(proto);
       ElectricityGenerator = generatorRegistratorFactory.CreateAndRegisterFor(this, proto.GenerationPriority);
     }
 
@@ -110,18 +114,18 @@ namespace Mafi.Base.Prototypes.Machines.PowerGenerators {
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void SimUpdate() {
-      CurrentState = m_inputBuffer.Quantity >= m_proto.InputProduct.Quantity ? State.Working : State.NoInputProducts;
+      CurrentState = HasInput ? State.Working : State.NoInputProducts;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public Electricity GetCurrentMaxGeneration(out bool canGenerate) {
-      canGenerate = IsEnabled && m_inputBuffer.Quantity >= m_proto.InputProduct.Quantity;
+      canGenerate = IsEnabled && HasInput;
       return canGenerate ? m_proto.OutputElectricity : Electricity.Zero;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public Electricity GenerateAsMuchAs(Electricity freeCapacity, Electricity currentMaxGeneration) {
-      if (!IsEnabled || m_inputBuffer.Quantity < m_proto.InputProduct.Quantity) return Electricity.Zero;
+      if (!IsEnabled || !HasInput) return Electricity.Zero;
       var burnt = m_inputBuffer.RemoveAsMuchAs(m_proto.InputProduct.Quantity);
       m_fuelStatsCollector.ReportFuelUseAndDestroy(m_proto.InputProduct.Product, burnt, FuelUsedBy.PowerGenerator);
       return freeCapacity.Min(currentMaxGeneration);
@@ -136,7 +140,7 @@ namespace Mafi.Base.Prototypes.Machines.PowerGenerators {
     protected override void DeserializeData(BlobReader reader) {
       base.DeserializeData(reader);
       m_proto = reader.Read<ElectricityGeneratorFromProductProto>();
-      m_inputBuffer = new ProductBuffer(m_proto.InputProduct.Quantity * m_proto.BufferCapacityMultiplier, m_proto.InputProduct.Product);
+      m_inputBuffer = NewInputBuffer(m_proto);
       m_inputBuffer.StoreAsMuchAs(reader.Read<Quantity>());
       reader.RegisterResolvedMember(this, nameof(m_productsManager), typeof(IProductsManager), true);
       reader.RegisterResolvedMember(this, nameof(m_fuelStatsCollector), typeof(IFuelStatsCollector), true);
