@@ -76,13 +76,12 @@ namespace QuavaVik.UI
         {
             (AccessTools.Field(typeof(InspectorsManager), "m_inspectorsImplTypes").GetValue(inspectorsManager) as Dict<System.Type, System.Type>)[typeof(Machine)] = typeof(CustomMachineInspector);
 
-            Display display = new Display().MinDigits(4);
-            this.WindowSize((Px)CustomMachineInspector.MIN_WIDTH, Px.Auto);
+            this.WindowSize(CustomMachineInspector.MIN_WIDTH, Px.Auto);
             lastSeenStatus = Mafi.Core.Factory.Machines.Machine.State.IdleNoRecipeAssigned;
             // The state and its two percentages are observed together, so the status text
             // refreshes when any one of them changes. The last state is cached for the status
             // tooltip, which is built lazily.
-            this.Observe<Mafi.Core.Factory.Machines.Machine.State>((Func<Mafi.Core.Factory.Machines.Machine.State>)(() => this.Entity.CurrentState)).Observe<Percent>((Func<Percent>)(() => this.Entity.Utilization)).Observe<Percent>((Func<Percent>)(() => this.Entity.SpeedFactor)).Do((Action<Mafi.Core.Factory.Machines.Machine.State, Percent, Percent>)((state, utilization, speedFactor) =>
+            this.Observe<Mafi.Core.Factory.Machines.Machine.State>(() => this.Entity.CurrentState).Observe<Percent>(() => this.Entity.Utilization).Observe<Percent>(() => this.Entity.SpeedFactor).Do((state, utilization, speedFactor) =>
             {
                 this.lastSeenStatus = state;
                 switch (state)
@@ -135,53 +134,53 @@ namespace QuavaVik.UI
                         this.Status.AsWorking();
                         break;
                 }
-            }));
+            });
             this.missingProducts = new Mafi.Collections.Set<Mafi.Core.Products.ProductProto>();
             // The tooltip is built on demand and only while the cached state is NoInputProducts.
             // The missing-products set is refilled from the entity on every call, and when it
             // comes back empty no tooltip is shown.
-            this.Status.FloaterInteractive<InspectorStatusDisplay>((Func<Option<UiComponent>>)(() => {
+            this.Status.FloaterInteractive<InspectorStatusDisplay>(() => {
                 if (this.lastSeenStatus == Mafi.Core.Factory.Machines.Machine.State.NoInputProducts)
                 {
                     this.Entity.GetAllMissingInputs(this.missingProducts);
                     if (this.missingProducts.IsNotEmpty)
                     {
-                        IEnumerable<Icon> icons = ((IEnumerable<ProductProto>)this.missingProducts).Select<ProductProto, Icon>((Func<ProductProto, Icon>)(x => new Icon().Large().Value((IProtoWithIcon)x)));
+                        IEnumerable<Icon> icons = ((IEnumerable<ProductProto>)this.missingProducts).Select<ProductProto, Icon>(x => new Icon().Large().Value((IProtoWithIcon)x));
                         Row missingRow = new Row(2.pt());
-                        missingRow.Add((UiComponent)new Label(Tr.EntityStatus__WaitingForProductsTooltip.AppendColon()));
-                        missingRow.Add((IEnumerable<UiComponent>)icons.ToList<Icon>());
-                        return (Option<UiComponent>)(UiComponent)missingRow;
+                        missingRow.Add(new Label(Tr.EntityStatus__WaitingForProductsTooltip.AppendColon()));
+                        missingRow.Add(icons.ToList<Icon>());
+                        return (Option<UiComponent>)missingRow;
                     }
                 }
                 return Option<UiComponent>.None;
-            }), (IFloatingPositionPolicy)null);
+            }, (IFloatingPositionPolicy)null);
             this.Status.InfoIconPosition(Label.InfoIconPos.AfterContent);
             this.slowDownNotif = new AlertIndicator.Custom(LocStrFormatted.Empty, "Assets/Unity/UserInterface/General/Speed.svg");
             // The slow-down alert is shown only while the entity reports a non-empty message. An
             // empty message hides it.
-            this.Observe<LocStrFormatted>((Func<LocStrFormatted>)(() => this.Entity.GetSlowDownMessageForUi())).Do((Action<LocStrFormatted>)(msg =>
+            this.Observe<LocStrFormatted>(() => this.Entity.GetSlowDownMessageForUi()).Do(msg =>
             {
                 this.slowDownNotif.Message = msg;
                 this.AlertIndicator.CustomNotificationVisible(this.slowDownNotif, msg.IsNotEmpty);
-            }));
+            });
             // Assigning and unassigning a recipe both send the same toggle command, so the entity
             // decides which way the change goes.
-            this.m_recipePicker = new RecipePicker(this.Context, (Func<IEnumerable<IRecipeForUi>>)(() => this.Entity.RecipesAssigned.AsEnumerable()), (Func<IEnumerable<IRecipeForUi>>)(() => this.Entity.Prototype.Recipes.AsEnumerable()), (Action<IRecipeForUi>)(r => this.ScheduleCommand<MachineToggleRecipeActiveCmd>(new MachineToggleRecipeActiveCmd(this.Entity.Id, new RecipeProto.ID(r.Id.Value)))), (Action<IRecipeForUi>)(r => this.ScheduleCommand<MachineToggleRecipeActiveCmd>(new MachineToggleRecipeActiveCmd(this.Entity.Id, new RecipeProto.ID(r.Id.Value)))));
-            this.boostBtn = new ButtonIconText(Mafi.Unity.UiToolkit.Library.Button.Unity, "Assets/Unity/UserInterface/General/Speed.svg", (LocStrFormatted)Tr.BoostMachine__Enable).Toggleable().OnClick((Action)(() => this.ScheduleCommand<MachineBoostToggleCmd>(new MachineBoostToggleCmd(this.Entity.Id))));
+            this.m_recipePicker = new RecipePicker(this.Context, () => this.Entity.RecipesAssigned.AsEnumerable(), () => this.Entity.Prototype.Recipes.AsEnumerable(), r => this.ScheduleCommand<MachineToggleRecipeActiveCmd>(new MachineToggleRecipeActiveCmd(this.Entity.Id, new RecipeProto.ID(r.Id.Value))), r => this.ScheduleCommand<MachineToggleRecipeActiveCmd>(new MachineToggleRecipeActiveCmd(this.Entity.Id, new RecipeProto.ID(r.Id.Value))));
+            this.boostBtn = new ButtonIconText(Mafi.Unity.UiToolkit.Library.Button.Unity, "Assets/Unity/UserInterface/General/Speed.svg", (LocStrFormatted)Tr.BoostMachine__Enable).Toggleable().OnClick(() => this.ScheduleCommand<MachineBoostToggleCmd>(new MachineBoostToggleCmd(this.Entity.Id)));
             this.boostBtnFloater = this.boostBtn.AttachUpointsFloater().Title((LocStrFormatted)Tr.BoostMachine__Enable).Desc((LocStrFormatted)Tr.BoostMachine__Tooltip).Cost(VehiclesManager.VEHICLE_RECOVERY_COST);
             this.boostBtnFloater.AddCostSuffix().Value($"/ 60 {TmpIcon.ClockIcon}".AsLoc());
             // The boost button is hidden when the entity reports no boost cost. While it is
             // hidden, the floater keeps the last cost it was given, or the vehicle recovery cost
             // it started with.
-            this.Observe<Upoints?>((Func<Upoints?>)(() => this.Entity.BoostCost)).Observe<bool>((Func<bool>)(() => this.Entity.IsBoostRequested)).Do((Action<Upoints?, bool>)((boostCost, isBoosted) =>
+            this.Observe<Upoints?>(() => this.Entity.BoostCost).Observe<bool>(() => this.Entity.IsBoostRequested).Do((boostCost, isBoosted) =>
             {
                 if (boostCost.HasValue)
                     this.boostBtnFloater.Cost(boostCost.Value);
                 this.boostBtnFloater.Title((LocStrFormatted)(isBoosted ? Tr.BoostMachine__Disable : Tr.BoostMachine__Enable));
                 this.boostBtn.Selected(isBoosted);
                 this.boostBtn.VisibleForRender(boostCost.HasValue);
-            }));
-            this.trashBtn = new ButtonIcon(Mafi.Unity.UiToolkit.Library.Button.Unity, "Assets/Unity/UserInterface/General/Trash128.png").OnClick((Action)(() => this.ScheduleCommand<ClearUnusedMachineBuffersCmd>(new ClearUnusedMachineBuffersCmd(this.Entity.Id))));
+            });
+            this.trashBtn = new ButtonIcon(Mafi.Unity.UiToolkit.Library.Button.Unity, "Assets/Unity/UserInterface/General/Trash128.png").OnClick(() => this.ScheduleCommand<ClearUnusedMachineBuffersCmd>(new ClearUnusedMachineBuffersCmd(this.Entity.Id)));
             UpointsButtonFloater upointsButtonFloater = this.trashBtn.AttachUpointsFloater();
             upointsButtonFloater.Cost(MachineCommandsProcessor.COST_TO_DISCARD_PRODUCTS);
             upointsButtonFloater.Desc((LocStrFormatted)Tr.RemoveProductsInBuffers__Tooltip);
@@ -191,32 +190,32 @@ namespace QuavaVik.UI
             this.productsCache = new Lyst<ProductQuantity>();
             // The cache list is cleared and refilled on every poll rather than allocated again.
             // The trash button and its divider are shown only when there is something to discard.
-            this.ObserveIndexable<ProductQuantity>((Func<IIndexable<ProductQuantity>>)(() =>
+            this.ObserveIndexable<ProductQuantity>(() =>
             {
                 this.Entity.GetUnusedBuffersToClear(this.productsCache.ClearAndReturn());
-                return (IIndexable<ProductQuantity>)this.productsCache;
-            })).Do((Action<Lyst<ProductQuantity>>)(products =>
+                return this.productsCache;
+            }).Do(products =>
             {
                 this.trashBtn.Visible<ButtonIcon>(products.IsNotEmpty);
                 this.trashBtnDivider.Visible<VerticalDivider>(products.IsNotEmpty);
                 this.trashProductsRow.Clear();
                 foreach (ProductQuantity product in products)
                     this.trashProductsRow.AddCached<ProductQuantityUi>().Compact().Value(product);
-            }));
+            });
             RecipesColumn recipes = new RecipesColumn(new Px?(1.pt())).AlignItemsStretch().MaxHeight<RecipesColumn>(440.px());
-            this.addFirstRecipeBtn = new ButtonIconText(Mafi.Unity.UiToolkit.Library.Button.Primary, "Assets/Unity/UserInterface/General/PlusThin.svg", (LocStrFormatted)Tr.Recipes__SetAction).OnClick((Action)(() => this.m_recipePicker.OpenIn((IWindowHost)this)));
-            this.addRemoveRecipesBtn = new ButtonIconText("Assets/Unity/UserInterface/General/PlusMinus.svg", (LocStrFormatted)Tr.Recipes__SetAction).OnClick((Action)(() => this.m_recipePicker.OpenIn((IWindowHost)this)));
+            this.addFirstRecipeBtn = new ButtonIconText(Mafi.Unity.UiToolkit.Library.Button.Primary, "Assets/Unity/UserInterface/General/PlusThin.svg", (LocStrFormatted)Tr.Recipes__SetAction).OnClick(() => this.m_recipePicker.OpenIn(this));
+            this.addRemoveRecipesBtn = new ButtonIconText("Assets/Unity/UserInterface/General/PlusMinus.svg", (LocStrFormatted)Tr.Recipes__SetAction).OnClick(() => this.m_recipePicker.OpenIn(this));
             PanelFooterRow panelFooterRow = new PanelFooterRow();
             Row row = new Row();
-            row.Add((UiComponent)this.trashBtn);
-            row.Add((UiComponent)this.trashBtnDivider);
-            row.Add((UiComponent)this.addFirstRecipeBtn);
-            row.Add((UiComponent)this.addRemoveRecipesBtn);
-            panelFooterRow.BodyAdd(c => c.JustifyItemsSpaceBetween<Row>(), (UiComponent)this.boostBtn, (UiComponent)row);
-            this.AddPanelWithHeader((UiComponent)new ScrollColumn()
+            row.Add(this.trashBtn);
+            row.Add(this.trashBtnDivider);
+            row.Add(this.addFirstRecipeBtn);
+            row.Add(this.addRemoveRecipesBtn);
+            panelFooterRow.BodyAdd(c => c.JustifyItemsSpaceBetween<Row>(), this.boostBtn, row);
+            this.AddPanelWithHeader(new ScrollColumn()
             {
-                (UiComponent) recipes,
-                (UiComponent) panelFooterRow
+                recipes,
+                panelFooterRow
             }).Title((LocStrFormatted)Tr.Recipes).TitleTooltip((LocStrFormatted)Tr.Recipes__Tooltip);
             // The seawater power panel and its pair of observers are built once, here; the sync
             // observer after this block only shows or hides the panel.
@@ -306,14 +305,14 @@ namespace QuavaVik.UI
             // This sync observer runs whenever the inspected machine changes. The check is a
             // substring match on the prototype id: any machine whose id contains this text shows
             // the panel, and every other machine hides it.
-            this.Observe<Machine>((Func<Machine>)(() => this.Entity)).DoOnSync((Action<Machine>)(machine =>
-                this.seawaterPanel.Visible<PanelWithHeader>(machine != null && machine.Prototype.Id.Value.Contains("EVVANOR_SeawaterPowerGenerator"))));
-            this.onReorder = (Action<int, int>)((oldIdx, newIdx) => this.ScheduleCommand<ReorderRecipeCmd>(new ReorderRecipeCmd(this.Entity.Id, oldIdx, newIdx)));
+            this.Observe<Machine>(() => this.Entity).DoOnSync(machine =>
+                this.seawaterPanel.Visible<PanelWithHeader>(machine != null && machine.Prototype.Id.Value.Contains("EVVANOR_SeawaterPowerGenerator")));
+            this.onReorder = (oldIdx, newIdx) => this.ScheduleCommand<ReorderRecipeCmd>(new ReorderRecipeCmd(this.Entity.Id, oldIdx, newIdx));
             this.recipesCache = new Dict<RecipeProto, MachineRecipeUi>();
             // Recipe widgets are cached per prototype, so reordering or re-adding a recipe reuses
             // its UI. The cache is never pruned, so it keeps widgets for recipes that have since
             // been removed.
-            this.ObserveIndexable<RecipeProto>((Func<IIndexable<RecipeProto>>)(() => (IIndexable<RecipeProto>)this.Entity.RecipesAssigned)).DoOnSync((Action<Lyst<RecipeProto>>)(assignedRecipes =>
+            this.ObserveIndexable<RecipeProto>(() => this.Entity.RecipesAssigned).DoOnSync(assignedRecipes =>
             {
                 recipes.Clear();
                 foreach (RecipeProto key in assignedRecipes)
@@ -321,16 +320,16 @@ namespace QuavaVik.UI
                     MachineRecipeUi machineRecipeUi;
                     if (!this.recipesCache.TryGetValue(key, out machineRecipeUi))
                     {
-                        machineRecipeUi = new MachineRecipeUi(() => (IRecipeExecutorForUi)this.Entity, (IRecipeForUi)key, this.onReorder, (Action<ProductProto>)null);
+                        machineRecipeUi = new MachineRecipeUi(() => this.Entity, key, this.onReorder, (Action<ProductProto>)null);
                         this.recipesCache[key] = machineRecipeUi;
                     }
-                    recipes.Add((UiComponent)machineRecipeUi);
+                    recipes.Add(machineRecipeUi);
                 }
                 // The recipe column is laid out within the minimum width minus the window
                 // overhead. The window is then sized to the column width plus that overhead, but
                 // never below MIN_WIDTH.
-                Px finalizeLayout = recipes.FinalizeLayout((Px?)(CustomMachineInspector.MIN_WIDTH - Mafi.Unity.UiToolkit.Library.Window.WINDOW_WIDTH_OVERHEAD));
-                this.WindowSize((Px)(finalizeLayout + Mafi.Unity.UiToolkit.Library.Window.WINDOW_WIDTH_OVERHEAD).Max(CustomMachineInspector.MIN_WIDTH), Px.Auto);
+                Px recipesWidth = recipes.FinalizeLayout(CustomMachineInspector.MIN_WIDTH - Mafi.Unity.UiToolkit.Library.Window.WINDOW_WIDTH_OVERHEAD);
+                this.WindowSize((recipesWidth + Mafi.Unity.UiToolkit.Library.Window.WINDOW_WIDTH_OVERHEAD).Max(CustomMachineInspector.MIN_WIDTH), Px.Auto);
                 this.addRemoveRecipesBtn.Visible<ButtonIconText>(((UiComponent)recipes).IsNotEmpty);
                 this.addFirstRecipeBtn.Visible<ButtonIconText>(((UiComponent)recipes).IsEmpty);
                 // The placeholder row is added only after the visibility checks above. That way
@@ -338,35 +337,31 @@ namespace QuavaVik.UI
                 // button.
                 if (!((UiComponent)recipes).IsEmpty)
                     return;
-                Row child = new Row().StyleGroup<Row>().AlignSelfStretch<Row>().Padding<Row>(3.pt()).JustifyItemsCenter<Row>();
-                child.Add((UiComponent)new Label((LocStrFormatted)Tr.NoRecipesAssigned));
-                ((UiComponent)recipes).Add((UiComponent)child);
-            }));
-            this.lastSeenVirtualMiningEntity = (IVirtualResourceMiningEntity)null;
+                Row placeholderRow = new Row().StyleGroup<Row>().AlignSelfStretch<Row>().Padding<Row>(3.pt()).JustifyItemsCenter<Row>();
+                placeholderRow.Add(new Label((LocStrFormatted)Tr.NoRecipesAssigned));
+                ((UiComponent)recipes).Add(placeholderRow);
+            });
+            this.lastSeenVirtualMiningEntity = null;
             this.bufferUi = new ProductBufferUi(false);
             // This toggle reads the entity cached by the observer below and not Entity directly.
             // When the machine is not a virtual mining entity, it shows as off.
-            this.bufferUi.RightRow.Add((UiComponent)new Toggle(true).Label((LocStrFormatted)Tr.NotifyOnLowReserve).OnValueChanged((Action<bool>) (isOn => this.ScheduleCommand<WellPumpAlertSetEnabledCmd>(new WellPumpAlertSetEnabledCmd(this.Entity.Id, isOn)))).AlignSelfEnd().ObserveValue<Toggle>((Func<bool>) (() =>
-            {
-                IVirtualResourceMiningEntity lastSeenVirtualMiningEntity = this.lastSeenVirtualMiningEntity;
-                return lastSeenVirtualMiningEntity != null && lastSeenVirtualMiningEntity.NotifyOnLowReserve;
-            })));
+            this.bufferUi.RightRow.Add(new Toggle(true).Label((LocStrFormatted)Tr.NotifyOnLowReserve).OnValueChanged(isOn => this.ScheduleCommand<WellPumpAlertSetEnabledCmd>(new WellPumpAlertSetEnabledCmd(this.Entity.Id, isOn))).AlignSelfEnd().ObserveValue<Toggle>(() => this.lastSeenVirtualMiningEntity?.NotifyOnLowReserve ?? false));
             this.reservePanel = this.AddPanelWithHeader(this.bufferUi).Title((LocStrFormatted)Tr.ReserveStatus);
             // The cast result is reused by the reserve observers. The reserve panel is visible
             // only for machines that mine a virtual resource, and for any other machine its values
             // fall back to zero.
-            this.Observe<Machine>((Func<Machine>) (() => this.Entity)).Do((Action<Machine>) (machine =>
+            this.Observe<Machine>(() => this.Entity).Do(machine =>
             {
                 this.lastSeenVirtualMiningEntity = machine as IVirtualResourceMiningEntity;
                 if (this.lastSeenVirtualMiningEntity != null)
                     this.reservePanel.TitleTooltip(this.lastSeenVirtualMiningEntity.Description.AsLoc());
                 this.reservePanel.Visible<PanelWithHeader>(this.lastSeenVirtualMiningEntity != null);
-            }));
-            this.bufferUi.Observe<Option<ProductProto>>((Func<Option<ProductProto>>) (() => Option.Create<ProductProto>(this.lastSeenVirtualMiningEntity?.ProductToMine))).Observe<Quantity>((Func<Quantity>) (() => this.lastSeenVirtualMiningEntity?.QuantityLeftToMine ?? Quantity.Zero)).Observe<Quantity>((Func<Quantity>) (() => this.lastSeenVirtualMiningEntity?.CapacityOfMine ?? Quantity.Zero)).Do((Action<Option<ProductProto>, Quantity, Quantity>) ((p, q, c) => this.bufferUi.Values(p, q, c)));
-            this.buffer = (IMaintenanceBufferReadonly) null;
-            this.maintenancePanel = this.AddPanelWithHeader((UiComponent) new Row(2.pt()).AlignSelfCenter<Row>(), (new ButtonIconText("Assets/Unity/UserInterface/Toolbar/Stats.svg", (LocStrFormatted)Tr.Statistics)).Compact<ButtonIconText>().MarginTop<ButtonIconText>(2.pt()).AlignSelfCenter<ButtonIconText>().OnClick((Action) (() => statisticsController.OpenAndShowMaintenanceStats((Option<ProductProto>) Option.None)))).Title((LocStrFormatted)Tr.GlobalMaintenanceDemand__Title, (LocStrFormatted)Tr.GlobalMaintenanceStatus__Tooltip);
+            });
+            this.bufferUi.Observe<Option<ProductProto>>(() => Option.Create<ProductProto>(this.lastSeenVirtualMiningEntity?.ProductToMine)).Observe<Quantity>(() => this.lastSeenVirtualMiningEntity?.QuantityLeftToMine ?? Quantity.Zero).Observe<Quantity>(() => this.lastSeenVirtualMiningEntity?.CapacityOfMine ?? Quantity.Zero).Do((p, q, c) => this.bufferUi.Values(p, q, c));
+            this.buffer = null;
+            this.maintenancePanel = this.AddPanelWithHeader(new Row(2.pt()).AlignSelfCenter<Row>(), (new ButtonIconText("Assets/Unity/UserInterface/Toolbar/Stats.svg", (LocStrFormatted)Tr.Statistics)).Compact<ButtonIconText>().MarginTop<ButtonIconText>(2.pt()).AlignSelfCenter<ButtonIconText>().OnClick(() => statisticsController.OpenAndShowMaintenanceStats((Option<ProductProto>) Option.None))).Title((LocStrFormatted)Tr.GlobalMaintenanceDemand__Title, (LocStrFormatted)Tr.GlobalMaintenanceStatus__Tooltip);
             // The maintenance panel is shown only when the inspected entity is a MaintenanceDepot.
-            this.Observe<bool>((Func<bool>) (() => this.Entity is MaintenanceDepot)).DoOnSync((Action<bool>) (isDepot => this.maintenancePanel.Visible<PanelWithHeader>(isDepot)));
+            this.Observe<bool>(() => this.Entity is MaintenanceDepot).DoOnSync(isDepot => this.maintenancePanel.Visible<PanelWithHeader>(isDepot));
         }
 
         /// <summary>
@@ -381,7 +376,7 @@ namespace QuavaVik.UI
                 if (this.m_recipePicker.IsOpen)
                     this.m_recipePicker.Close();
                 else
-                    this.m_recipePicker.OpenIn((IWindowHost)this);
+                    this.m_recipePicker.OpenIn(this);
                 return true;
             }
             if (this.m_recipePicker.IsOpen && this.Context.ShortcutsManager.IsDown(this.Context.ShortcutsManager.Search))
