@@ -31,7 +31,7 @@ namespace QuavaVik.Entities
     ILayoutEntity, IStaticEntity, IEntityWithPosition, IAreaSelectableEntity, IRenderedEntity, IEntity,
     IObjectWithTitle, IIsSafeAsHashKey, IStaticEntityWithReservedOceanV2
     {
-        private SeawaterPowerGeneratorProto _proto;
+        private SeawaterPowerGeneratorProto m_proto;
 
         /// <summary>
         /// Not written to the save; the loader injects it again through RegisterResolvedMember in
@@ -39,7 +39,7 @@ namespace QuavaVik.Entities
         /// </summary>
         [DoNotSave(0, typeof(StaticEntityOceanReservationManagerV2))]
         private readonly StaticEntityOceanReservationManagerV2 m_reservationManager;
-        private readonly IProductsManager _productsManager;
+        private readonly IProductsManager m_productsManager;
 
         private static readonly Action<object, BlobWriter> s_serializeDataDelayedAction;
         private static readonly Action<object, BlobReader> s_deserializeDataDelayedAction;
@@ -62,7 +62,7 @@ namespace QuavaVik.Entities
         {
             if (writer.TryStartClassSerialization<SeawaterPowerGenerator>(value))
             {
-                writer.EnqueueDataSerialization((object)value, s_serializeDataDelayedAction);
+                writer.EnqueueDataSerialization(value, s_serializeDataDelayedAction);
             }
         }
 
@@ -82,7 +82,7 @@ namespace QuavaVik.Entities
             SeawaterPowerGenerator obj;
             if (reader.TryStartClassDeserialization<SeawaterPowerGenerator>(out obj))
             {
-                reader.EnqueueDataDeserialization((object)obj, s_deserializeDataDelayedAction, null);
+                reader.EnqueueDataDeserialization(obj, s_deserializeDataDelayedAction, null);
             }
             return obj;
         }
@@ -113,10 +113,10 @@ namespace QuavaVik.Entities
         [DoNotSave(0, null)]
         new public SeawaterPowerGeneratorProto Prototype
         {
-            get { return _proto; }
+            get { return m_proto; }
             protected set
             {
-                _proto = value;
+                m_proto = value;
                 base.Prototype = value;
             }
         }
@@ -173,7 +173,7 @@ namespace QuavaVik.Entities
         {
             Prototype = proto;
             m_reservationManager = reservationManager;
-            _productsManager = productsManager;
+            m_productsManager = productsManager;
         }
 
         /// <summary>
@@ -222,8 +222,7 @@ namespace QuavaVik.Entities
             }
             else
             {
-                SeawaterPowerGeneratorProto proto = Prototype;
-                proto.ComputeOceanAreaData(base.Transform, out var oceanAreaRequired, out var oceanAreaDesired, out var _);
+                Prototype.ComputeOceanAreaData(base.Transform, out var oceanAreaRequired, out var oceanAreaDesired, out _);
                 OceanAreaRequired = oceanAreaRequired;
                 OceanAreaDesired = oceanAreaDesired;
             }
