@@ -35,12 +35,11 @@ namespace QuavaVik {
             string name = Localization.ModTranslation.Get(DefaultName);
             string desc = Localization.ModTranslation.Get(DefaultDesc);
             
-            var proto = Proto.CreateStr(id, name, desc, "Seawater power generator");
-            var layoutParser = registrator.LayoutParser;
+            var strings = Proto.CreateStr(id, name, desc, "Seawater power generator");
             
             // The predicate accepts tiles with no constraint or with an ocean constraint. Any
             // other constraint in the layout makes parsing throw.
-            var layout = layoutParser.ParseLayoutOrThrow(new EntityLayoutParams(
+            var layout = registrator.LayoutParser.ParseLayoutOrThrow(new EntityLayoutParams(
                 x => x.Constraint == LayoutTileConstraint.None || x.Constraint.HasAnyConstraints(LayoutTileConstraint.Ocean),
                 new[]
                 {
@@ -97,8 +96,8 @@ namespace QuavaVik {
             // Parsed layout, costs and graphics come together here. The arguments follow
             // SeawaterPowerGeneratorProto's constructor order, so reordering values of the same
             // type compiles silently but changes the meaning.
-            var genProto = protosDb.Add(new SeawaterPowerGeneratorProto(
-                id, proto, layout, costs,
+            protosDb.Add(new SeawaterPowerGeneratorProto(
+                id, strings, layout, costs,
                 15.Mw(),
                 10,
                 water.WithQuantity(10),
