@@ -43,8 +43,8 @@ namespace QuavaVik.Localization {
           // Cleared before loading, so keys never mix between files.
           s_translations.Clear();
           // Load translations
-          string englishJson = File.ReadAllText(translationFile);
-          AddRange(s_translations, ParseJson(englishJson));
+          string translationJson = File.ReadAllText(translationFile);
+          AddRange(s_translations, ParseJson(translationJson));
 
           Log.Info($"[QuavaVik] Loaded translations from: {translationFile}");
         } else {
