@@ -69,7 +69,7 @@ namespace QuavaVik.Patches {
     /// </summary>
     public static bool Prefix(Mafi.Core.Stats.FuelStatsCollector __instance, Mafi.Core.Products.ProductProto product, Mafi.Quantity quantity, Mafi.Core.Stats.FuelUsedBy reason) {
       // If this is Seawater, skip calling the original method
-      if (product.Id.Value == "Product_Seawater") {
+      if (product.Id.Value == Mafi.Base.Ids.Products.Seawater.Value) {
         // Returning false drops both the fuel statistics and the original's destroy step for this
         // product.
         return false; 
@@ -86,7 +86,7 @@ namespace QuavaVik.Patches {
     // Only machine destruction is blocked; other destroy reasons for seawater still reach the
     // original.
     public static bool Prefix(Mafi.Core.Products.ProductsManager __instance, Mafi.Core.Products.ProductProto product, Mafi.Quantity quantity, Mafi.Core.Products.DestroyReason reason) {
-      if (product.Id.Value == "Product_Seawater" && reason == Mafi.Core.Products.DestroyReason.DestroyedByMachine) {
+      if (product.Id.Value == Mafi.Base.Ids.Products.Seawater.Value && reason == Mafi.Core.Products.DestroyReason.DestroyedByMachine) {
         return false; // Block the original method
       }
       return true;
@@ -106,7 +106,7 @@ namespace QuavaVik.Patches {
       var productField = typeof(Mafi.Core.Products.ProductStats).GetField("m_product", BindingFlags.NonPublic | BindingFlags.Instance);
       var product = productField?.GetValue(__instance) as Mafi.Core.Products.ProductProto;
       
-      if (product != null && product.Id.Value == "Product_Seawater" && reason == Mafi.Core.Products.DestroyReason.DestroyedByMachine) {
+      if (product != null && product.Id.Value == Mafi.Base.Ids.Products.Seawater.Value && reason == Mafi.Core.Products.DestroyReason.DestroyedByMachine) {
         return false; // Block original ProductStats recording
       }
       return true;
@@ -125,7 +125,7 @@ namespace QuavaVik.Patches {
       var productField = typeof(Mafi.Core.Products.ProductStats).GetField("m_product", BindingFlags.NonPublic | BindingFlags.Instance);
       var product = productField?.GetValue(__instance) as Mafi.Core.Products.ProductProto;
       
-      if (product != null && product.Id.Value == "Product_Seawater" && reason == Mafi.Core.Products.DestroyReason.DestroyedByMachine) {
+      if (product != null && product.Id.Value == Mafi.Base.Ids.Products.Seawater.Value && reason == Mafi.Core.Products.DestroyReason.DestroyedByMachine) {
         return false; // Block original ProductStats recording
       }
       return true;
