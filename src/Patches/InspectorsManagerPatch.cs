@@ -30,8 +30,7 @@ namespace QuavaVik.Patches {
 
       // Compares exact runtime types, so only ModDefinition itself is removed, not subclasses of
       // it.
-      Type myModType = typeof(ModDefinition);
-      IMod[] filteredMods = allMods.Implementations.Where(mod => mod.GetType() != myModType).ToArray();
+      IMod[] filteredMods = allMods.Implementations.Where(mod => mod.GetType() != typeof(ModDefinition)).ToArray();
       // Rebuilt through Activator because the filtered array must go back into the same wrapper
       // type; if the cast fails, allMods becomes null.
       allMods = Activator.CreateInstance(typeof(AllImplementationsOf<IMod>), new object[] { filteredMods }) as AllImplementationsOf<IMod>;
